@@ -165,10 +165,9 @@ internal struct DecodedTextAwaiter : INotifyCompletion
 static class DecryptAwaiterExtensions
 {
     /// <summary>
-    /// Extends object, so awaiting any value picks this step; the frame must be a DecryptFrame or
-    /// the cast throws.
+    /// Extends DecryptFrame, so awaiting the frame starts the decryption chain.
     /// </summary>
-    internal static KeyBufferAwaiter GetAwaiter(this object frame) => new KeyBufferAwaiter(frame);
+    internal static KeyBufferAwaiter GetAwaiter(this DecryptFrame frame) => new KeyBufferAwaiter(frame);
     internal static IndexResetAwaiter GetAwaiter(this KeyBufferAwaiter awaiter) => new IndexResetAwaiter(awaiter);
     internal static XorDecryptAwaiter ToXorAwaiter(this object frame) => new XorDecryptAwaiter(frame);
     internal static IndexIncrementAwaiter GetAwaiter(this XorDecryptAwaiter awaiter) => new IndexIncrementAwaiter(awaiter);

@@ -58,7 +58,7 @@ static class AwaiterExtensions
     /// These GetAwaiter overloads chain by type: awaiting one awaiter's result yields the next,
     /// fixing the step order at compile time.
     /// </summary>
-    internal static InitFirstTermAwaiter GetAwaiter(this object frame) => new InitFirstTermAwaiter(frame);
+    internal static InitFirstTermAwaiter GetAwaiter(this StateMachineFrame frame) => new InitFirstTermAwaiter(frame);
     internal static InitSecondTermAwaiter GetAwaiter(this InitFirstTermAwaiter awaiter) => new InitSecondTermAwaiter(awaiter);
     internal static InitCounterAwaiter GetAwaiter(this InitSecondTermAwaiter awaiter) => new InitCounterAwaiter(awaiter);
     internal static SumTermsAwaiter ToParseAwaiter(this object frame) => new SumTermsAwaiter(frame);

@@ -8,6 +8,160 @@ using System.Text;
 /// thread and never calls OnCompleted. Each awaiter does one console or state step and returns
 /// itself, so the next GetAwaiter extension in the chain picks it up.
 /// </summary>
+internal struct StartAwaiter : INotifyCompletion
+{
+	public ValidationState Frame;
+
+	public StartAwaiter(object state) => Frame = (ValidationState)state;
+
+	public bool IsCompleted
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public void OnCompleted(Action continuation)
+	{
+	}
+
+	/// <summary>
+	/// Prints the first of the six top rows of the opening banner. Their art is not in the source, so
+	/// this step and the five after it each write an empty line as a placeholder.
+	/// </summary>
+	public StartAwaiter GetResult()
+	{
+		Console.WriteLine();
+		return this;
+	}
+}
+
+internal struct SecondStepAwaiter : INotifyCompletion
+{
+	public ValidationState Frame;
+
+	public SecondStepAwaiter(StartAwaiter previous) => Frame = previous.Frame;
+
+	public bool IsCompleted
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public void OnCompleted(Action continuation)
+	{
+	}
+
+	public SecondStepAwaiter GetResult()
+	{
+		Console.WriteLine();
+		return this;
+	}
+}
+
+internal struct ThirdStepAwaiter : INotifyCompletion
+{
+	public ValidationState Frame;
+
+	public ThirdStepAwaiter(SecondStepAwaiter previous) => Frame = previous.Frame;
+
+	public bool IsCompleted
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public void OnCompleted(Action continuation)
+	{
+	}
+
+	public ThirdStepAwaiter GetResult()
+	{
+		Console.WriteLine();
+		return this;
+	}
+}
+
+internal struct FourthStepAwaiter : INotifyCompletion
+{
+	public ValidationState Frame;
+
+	public FourthStepAwaiter(ThirdStepAwaiter previous) => Frame = previous.Frame;
+
+	public bool IsCompleted
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public void OnCompleted(Action continuation)
+	{
+	}
+
+	public FourthStepAwaiter GetResult()
+	{
+		Console.WriteLine();
+		return this;
+	}
+}
+
+internal struct FifthStepAwaiter : INotifyCompletion
+{
+	public ValidationState Frame;
+
+	public FifthStepAwaiter(FourthStepAwaiter previous) => Frame = previous.Frame;
+
+	public bool IsCompleted
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public void OnCompleted(Action continuation)
+	{
+	}
+
+	public FifthStepAwaiter GetResult()
+	{
+		Console.WriteLine();
+		return this;
+	}
+}
+
+internal struct SixthStepAwaiter : INotifyCompletion
+{
+	public ValidationState Frame;
+
+	public SixthStepAwaiter(FifthStepAwaiter previous) => Frame = previous.Frame;
+
+	public bool IsCompleted
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	public void OnCompleted(Action continuation)
+	{
+	}
+
+	public SixthStepAwaiter GetResult()
+	{
+		Console.WriteLine();
+		return this;
+	}
+}
+
 internal struct ShrugTopAwaiter : INotifyCompletion
 {
 	public ValidationState Frame;
@@ -153,7 +307,7 @@ internal struct ReadSerialAwaiter : INotifyCompletion
 	/// </summary>
 	public ReadSerialAwaiter GetResult()
 	{
-		Frame._local0 = Console.ReadLine();
+		Frame.Value = Console.ReadLine();
 		return this;
 	}
 }
@@ -182,7 +336,7 @@ internal struct EmptySerialCheckAwaiter : INotifyCompletion
 	/// </summary>
 	public EmptySerialCheckAwaiter GetResult()
 	{
-		Frame._local1 = string.IsNullOrEmpty(Frame._local0);
+		Frame.FirstCheck = string.IsNullOrEmpty(Frame.Value);
 		return this;
 	}
 }
@@ -211,7 +365,7 @@ internal struct NotEmptyResultAwaiter : INotifyCompletion
 	/// </summary>
 	public bool GetResult()
 	{
-		return !Frame._local1;
+		return !Frame.FirstCheck;
 	}
 }
 
@@ -239,7 +393,7 @@ internal struct ValidateSerialAwaiter : INotifyCompletion
 	/// </summary>
 	public ValidateSerialAwaiter GetResult()
 	{
-		Frame._local2 = AwaitMe.Program.IsValid(Frame._local0);
+		Frame.SecondCheck = AwaitMe.Program.IsValid(Frame.Value);
 		return this;
 	}
 }
@@ -267,7 +421,7 @@ internal struct NotValidResultAwaiter : INotifyCompletion
 	/// </summary>
 	public bool GetResult()
 	{
-		return !Frame._local2;
+		return !Frame.SecondCheck;
 	}
 }
 
@@ -524,7 +678,7 @@ internal struct PrintFlagAwaiter : INotifyCompletion
 	/// </summary>
 	public PrintFlagAwaiter GetResult()
 	{
-		Console.WriteLine(AwaitMe.Program.GetFlag(Encoding.ASCII.GetBytes(Frame._local0)));
+		Console.WriteLine(AwaitMe.Program.GetFlag(Encoding.ASCII.GetBytes(Frame.Value)));
 		return this;
 	}
 }
@@ -581,7 +735,7 @@ internal struct MarkValidAwaiter : INotifyCompletion
 	/// </summary>
 	public MarkValidAwaiter GetResult()
 	{
-		Frame._local3 = true;
+		Frame.ThirdCheck = true;
 		return this;
 	}
 }
@@ -622,9 +776,9 @@ internal struct ReturnMessageAwaiter : INotifyCompletion
 internal static class SerialAwaitExtensions
 {
 	/// <summary>
-	/// Extends every object, so awaiting any frame object starts the StartAwaiter chain.
+	/// Extends ValidationState, so awaiting the frame starts the StartAwaiter chain.
 	/// </summary>
-	internal static StartAwaiter GetAwaiter(this object state) => new StartAwaiter(state);
+	internal static StartAwaiter GetAwaiter(this ValidationState state) => new StartAwaiter(state);
 
 	internal static SecondStepAwaiter GetAwaiter(this StartAwaiter previous) => new SecondStepAwaiter(previous);
 
@@ -682,7 +836,7 @@ internal static class SerialAwaitExtensions
 }
 
 /// <summary>
-/// Steps of the serial check. They share one ParseContext whose _local3 field holds the final
+/// Steps of the serial check. They share one ParseContext whose SecondCheck field holds the final
 /// validity.
 /// </summary>
 internal struct InputLengthAwaiter : INotifyCompletion
@@ -707,7 +861,7 @@ internal struct InputLengthAwaiter : INotifyCompletion
 	{
 		// 23 = four groups of 5 characters plus 3 dashes. Any other length is rejected before
 		// splitting.
-		Frame._local2 = !(Frame.input.Length == 23);
+		Frame.FirstCheck = !(Frame.input.Length == 23);
 		return this;
 	}
 }
@@ -732,7 +886,7 @@ internal struct InputLengthOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local2;
+		return !Frame.FirstCheck;
 	}
 }
 
@@ -759,7 +913,7 @@ internal struct ResetValidFlagAwaiter : INotifyCompletion
 	/// </summary>
 	public ResetValidFlagAwaiter GetResult()
 	{
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -786,7 +940,7 @@ internal struct SplitDashAwaiter : INotifyCompletion
 	{
 		// Splitting on '-' only. Consecutive dashes give empty groups, which the length-5 check
 		// later rejects.
-		Frame._local0 = Frame.input.Split("-".ToCharArray());
+		Frame.Parts = Frame.input.Split("-".ToCharArray());
 		return this;
 	}
 }
@@ -813,7 +967,7 @@ internal struct GroupCountAwaiter : INotifyCompletion
 	{
 		// Exactly four groups are required. With length 23 fixed, this also rules out a different
 		// number of dashes.
-		Frame._local4 = !(Frame._local0.Length == 4);
+		Frame.ThirdCheck = !(Frame.Parts.Length == 4);
 		return this;
 	}
 }
@@ -838,7 +992,7 @@ internal struct GroupCountOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local4;
+		return !Frame.ThirdCheck;
 	}
 }
 
@@ -862,7 +1016,7 @@ internal struct ClearValidFlagAfterCountAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterCountAwaiter GetResult()
 	{
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -889,7 +1043,7 @@ internal struct AllocateNumbersAwaiter : INotifyCompletion
 	{
 		// One slot per group. The index step below must run after this allocation, because the
 		// parse loop writes into this array by index.
-		Frame._local1 = new int[4];
+		Frame.Numbers = new int[4];
 		return this;
 	}
 }
@@ -914,7 +1068,7 @@ internal struct ResetIndexAwaiter : INotifyCompletion
 
 	public ResetIndexAwaiter GetResult()
 	{
-		Frame._local5 = 0;
+		Frame.Position = 0;
 		return this;
 	}
 }
@@ -941,7 +1095,7 @@ internal struct GroupLengthAwaiter : INotifyCompletion
 	{
 		// Each group must be exactly 5 characters. With 4 groups and 3 dashes this accounts for
 		// all 23 characters.
-		Frame._local6 = !(Frame._local0[Frame._local5].Length == 5);
+		Frame.FourthCheck = !(Frame.Parts[Frame.Position].Length == 5);
 		return this;
 	}
 }
@@ -966,7 +1120,7 @@ internal struct GroupLengthOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local6;
+		return !Frame.FourthCheck;
 	}
 }
 
@@ -990,7 +1144,7 @@ internal struct ClearValidFlagBeforeParseAwaiter : INotifyCompletion
 
 	public ClearValidFlagBeforeParseAwaiter GetResult()
 	{
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -1018,7 +1172,7 @@ internal struct ParseHexGroupAwaiter : INotifyCompletion
 		// Parses the group as hexadecimal with the invariant culture, writing directly into the
 		// number slot for the current index. Five hex digits range from 0 to 0xFFFFF = 1048575, so
 		// the value always fits in an int and is never negative. For example "000FF" gives 255.
-		Frame._local7 = !int.TryParse(Frame._local0[Frame._local5], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out Frame._local1[Frame._local5]);
+		Frame.FifthCheck = !int.TryParse(Frame.Parts[Frame.Position], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out Frame.Numbers[Frame.Position]);
 		return this;
 	}
 }
@@ -1043,7 +1197,7 @@ internal struct ParseHexOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local7;
+		return !Frame.FifthCheck;
 	}
 }
 
@@ -1067,7 +1221,7 @@ internal struct ClearValidFlagAfterParseAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterParseAwaiter GetResult()
 	{
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -1094,7 +1248,7 @@ internal struct IncrementIndexAwaiter : INotifyCompletion
 	{
 		// Advances to the next group. The range check that follows decides whether the parse loop
 		// repeats.
-		Frame._local5 = Frame._local5 + 1;
+		Frame.Position = Frame.Position + 1;
 		return this;
 	}
 }
@@ -1121,7 +1275,7 @@ internal struct IndexInRangeAwaiter : INotifyCompletion
 	{
 		// The loop bound is the array of split groups, which is already known to hold 4 entries,
 		// so the indices visited are 0 to 3.
-		Frame._local8 = Frame._local5 < Frame._local0.Length;
+		Frame.SixthCheck = Frame.Position < Frame.Parts.Length;
 		return this;
 	}
 }
@@ -1146,7 +1300,7 @@ internal struct IndexInRangeResultAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return Frame._local8;
+		return Frame.SixthCheck;
 	}
 }
 
@@ -1172,7 +1326,7 @@ internal struct FirstGroupMatchAwaiter : INotifyCompletion
 	{
 		// Compute's result is masked with 1048575 (0xFFFFF), keeping only its low 20 bits, the
 		// same range a 5-digit hex group can hold. Group 0 must equal the masked Compute(32).
-		Frame._local9 = !(Frame._local1[0] == (AwaitMe.Program.Compute(32) & 1048575));
+		Frame.SeventhCheck = !(Frame.Numbers[0] == (AwaitMe.Program.Compute(32) & 1048575));
 		return this;
 	}
 }
@@ -1197,7 +1351,7 @@ internal struct FirstGroupOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local9;
+		return !Frame.SeventhCheck;
 	}
 }
 
@@ -1222,7 +1376,7 @@ internal struct ClearValidFlagAfterFirstAwaiter : INotifyCompletion
 	public ClearValidFlagAfterFirstAwaiter GetResult()
 	{
 		// Rejecting branch: marks the serial invalid when a group does not match.
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -1248,7 +1402,7 @@ internal struct SecondGroupMatchAwaiter : INotifyCompletion
 	public SecondGroupMatchAwaiter GetResult()
 	{
 		// Group 1 must equal the low 20 bits of Compute(36).
-		Frame._local10 = !(Frame._local1[1] == (AwaitMe.Program.Compute(36) & 1048575));
+		Frame.EighthCheck = !(Frame.Numbers[1] == (AwaitMe.Program.Compute(36) & 1048575));
 		return this;
 	}
 }
@@ -1273,7 +1427,7 @@ internal struct SecondGroupOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local10;
+		return !Frame.EighthCheck;
 	}
 }
 
@@ -1297,7 +1451,7 @@ internal struct ClearValidFlagAfterSecondAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterSecondAwaiter GetResult()
 	{
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -1323,7 +1477,7 @@ internal struct ThirdGroupMatchAwaiter : INotifyCompletion
 	public ThirdGroupMatchAwaiter GetResult()
 	{
 		// Group 2 must equal the low 20 bits of Compute(43).
-		Frame._local11 = !(Frame._local1[2] == (AwaitMe.Program.Compute(43) & 1048575));
+		Frame.NinthCheck = !(Frame.Numbers[2] == (AwaitMe.Program.Compute(43) & 1048575));
 		return this;
 	}
 }
@@ -1348,7 +1502,7 @@ internal struct ThirdGroupOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame._local11;
+		return !Frame.NinthCheck;
 	}
 }
 
@@ -1372,7 +1526,7 @@ internal struct ClearValidFlagAfterThirdAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterThirdAwaiter GetResult()
 	{
-		Frame._local3 = false;
+		Frame.SecondCheck = false;
 		return this;
 	}
 }
@@ -1399,7 +1553,7 @@ internal struct FourthGroupMatchAwaiter : INotifyCompletion
 	{
 		// The last comparison writes the validity flag directly instead of a negated temporary, so
 		// its result is the check's outcome.
-		Frame._local3 = Frame._local1[3] == (AwaitMe.Program.Compute(54) & 1048575);
+		Frame.SecondCheck = Frame.Numbers[3] == (AwaitMe.Program.Compute(54) & 1048575);
 		return this;
 	}
 }
@@ -1426,13 +1580,13 @@ internal struct ValidResultAwaiter : INotifyCompletion
 	{
 		// The overall answer of the serial check. It is true only when every earlier step passed
 		// and the fourth group matched.
-		return Frame._local3;
+		return Frame.SecondCheck;
 	}
 }
 
 internal static class SerialCheckAwaitExtensions
 {
-	internal static InputLengthAwaiter GetAwaiter(this object state) => new InputLengthAwaiter(state);
+	internal static InputLengthAwaiter GetAwaiter(this ParseContext state) => new InputLengthAwaiter(state);
 
 	internal static InputLengthOkAwaiter GetAwaiter(this InputLengthAwaiter previous) => new InputLengthOkAwaiter(previous);
 
@@ -1515,7 +1669,7 @@ internal struct InitFirstTermAwaiter : INotifyCompletion
 
 	public InitFirstTermAwaiter GetResult()
 	{
-		Frame._local0 = 0;
+		Frame.FirstTerm = 0;
 		return this;
 	}
 }
@@ -1540,7 +1694,7 @@ internal struct InitSecondTermAwaiter : INotifyCompletion
 
 	public InitSecondTermAwaiter GetResult()
 	{
-		Frame._local1 = 1;
+		Frame.SecondTerm = 1;
 		return this;
 	}
 }
@@ -1565,7 +1719,7 @@ internal struct InitCounterAwaiter : INotifyCompletion
 
 	public InitCounterAwaiter GetResult()
 	{
-		Frame._local2 = 0;
+		Frame.Counter = 0;
 		return this;
 	}
 }
@@ -1592,7 +1746,7 @@ internal struct SumTermsAwaiter : INotifyCompletion
 	{
 		// The sum is taken before either term is overwritten. Reordering the shift steps ahead of
 		// this one would lose the old first term.
-		Frame._local3 = Frame._local0 + Frame._local1;
+		Frame.Sum = Frame.FirstTerm + Frame.SecondTerm;
 		return this;
 	}
 }
@@ -1618,7 +1772,7 @@ internal struct ShiftFirstTermAwaiter : INotifyCompletion
 	public ShiftFirstTermAwaiter GetResult()
 	{
 		// Must run before the second term is replaced, or both terms would end up holding the sum.
-		Frame._local0 = Frame._local1;
+		Frame.FirstTerm = Frame.SecondTerm;
 		return this;
 	}
 }
@@ -1643,7 +1797,7 @@ internal struct ShiftSecondTermAwaiter : INotifyCompletion
 
 	public ShiftSecondTermAwaiter GetResult()
 	{
-		Frame._local1 = Frame._local3;
+		Frame.SecondTerm = Frame.Sum;
 		return this;
 	}
 }
@@ -1668,7 +1822,7 @@ internal struct IncrementCounterAwaiter : INotifyCompletion
 
 	public IncrementCounterAwaiter GetResult()
 	{
-		Frame._local2 = Frame._local2 + 1;
+		Frame.Counter = Frame.Counter + 1;
 		return this;
 	}
 }
@@ -1695,7 +1849,7 @@ internal struct CounterBelowLimitAwaiter : INotifyCompletion
 	{
 		// The loop runs while the counter is below index. Together with the increment placed ahead
 		// of this check, the body runs at least once, even when index is 0 or negative.
-		Frame._local4 = Frame._local2 < Frame.index;
+		Frame.CounterBelowLimit = Frame.Counter < Frame.index;
 		return this;
 	}
 }
@@ -1723,6 +1877,6 @@ internal struct LoopContinueAwaiter : INotifyCompletion
 	/// </summary>
 	public bool GetResult()
 	{
-		return Frame._local4;
+		return Frame.CounterBelowLimit;
 	}
 }
