@@ -9,14 +9,14 @@ internal sealed class ParseContext
     public string input;
     public string[] Parts;
     public int[] Numbers;
-    public bool FirstCheck;
-    public bool SecondCheck;
-    public bool ThirdCheck;
+    public bool WrongLength;
+    public bool Valid;
+    public bool WrongGroupCount;
     public int Position;
-    public bool FourthCheck;
-    public bool FifthCheck;
-    public bool SixthCheck;
-    public bool SeventhCheck;
-    public bool EighthCheck;
-    public bool NinthCheck;
+    public bool WrongGroupLength;
+    public bool ParseFailed;
+    public bool PositionInRange;
+    public bool FirstGroupMismatch;
+    public bool SecondGroupMismatch;
+    public bool ThirdGroupMismatch;
 }

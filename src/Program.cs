@@ -28,7 +28,7 @@ namespace AwaitMe
 				frame.AwaitMarkValid().GetResult();
 				break;
 			}
-			if (!frame.ThirdCheck)
+			if (!frame.Accepted)
 			{
 				frame.AwaitReturnMessage().GetResult();
 			}

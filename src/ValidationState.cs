@@ -1,12 +1,13 @@
 using System.Runtime.CompilerServices;
 
 /// <summary>
-/// Holds the value under validation and the results of three separate checks.
+/// Holds the serial under validation, the results of its empty and validity checks, and whether
+/// it was accepted.
 /// </summary>
 internal sealed class ValidationState
 {
     public string Value;
-    public bool FirstCheck;
-    public bool SecondCheck;
-    public bool ThirdCheck;
+    public bool SerialEmpty;
+    public bool SerialValid;
+    public bool Accepted;
 }

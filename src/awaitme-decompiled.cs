@@ -336,7 +336,7 @@ internal struct EmptySerialCheckAwaiter : INotifyCompletion
 	/// </summary>
 	public EmptySerialCheckAwaiter GetResult()
 	{
-		Frame.FirstCheck = string.IsNullOrEmpty(Frame.Value);
+		Frame.SerialEmpty = string.IsNullOrEmpty(Frame.Value);
 		return this;
 	}
 }
@@ -365,7 +365,7 @@ internal struct NotEmptyResultAwaiter : INotifyCompletion
 	/// </summary>
 	public bool GetResult()
 	{
-		return !Frame.FirstCheck;
+		return !Frame.SerialEmpty;
 	}
 }
 
@@ -393,7 +393,7 @@ internal struct ValidateSerialAwaiter : INotifyCompletion
 	/// </summary>
 	public ValidateSerialAwaiter GetResult()
 	{
-		Frame.SecondCheck = AwaitMe.Program.IsValid(Frame.Value);
+		Frame.SerialValid = AwaitMe.Program.IsValid(Frame.Value);
 		return this;
 	}
 }
@@ -421,7 +421,7 @@ internal struct NotValidResultAwaiter : INotifyCompletion
 	/// </summary>
 	public bool GetResult()
 	{
-		return !Frame.SecondCheck;
+		return !Frame.SerialValid;
 	}
 }
 
@@ -735,7 +735,7 @@ internal struct MarkValidAwaiter : INotifyCompletion
 	/// </summary>
 	public MarkValidAwaiter GetResult()
 	{
-		Frame.ThirdCheck = true;
+		Frame.Accepted = true;
 		return this;
 	}
 }
@@ -836,7 +836,7 @@ internal static class SerialAwaitExtensions
 }
 
 /// <summary>
-/// Steps of the serial check. They share one ParseContext whose SecondCheck field holds the final
+/// Steps of the serial check. They share one ParseContext whose Valid field holds the final
 /// validity.
 /// </summary>
 internal struct InputLengthAwaiter : INotifyCompletion
@@ -861,7 +861,7 @@ internal struct InputLengthAwaiter : INotifyCompletion
 	{
 		// 23 = four groups of 5 characters plus 3 dashes. Any other length is rejected before
 		// splitting.
-		Frame.FirstCheck = !(Frame.input.Length == 23);
+		Frame.WrongLength = !(Frame.input.Length == 23);
 		return this;
 	}
 }
@@ -886,7 +886,7 @@ internal struct InputLengthOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.FirstCheck;
+		return !Frame.WrongLength;
 	}
 }
 
@@ -913,7 +913,7 @@ internal struct ResetValidFlagAwaiter : INotifyCompletion
 	/// </summary>
 	public ResetValidFlagAwaiter GetResult()
 	{
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -967,7 +967,7 @@ internal struct GroupCountAwaiter : INotifyCompletion
 	{
 		// Exactly four groups are required. With length 23 fixed, this also rules out a different
 		// number of dashes.
-		Frame.ThirdCheck = !(Frame.Parts.Length == 4);
+		Frame.WrongGroupCount = !(Frame.Parts.Length == 4);
 		return this;
 	}
 }
@@ -992,7 +992,7 @@ internal struct GroupCountOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.ThirdCheck;
+		return !Frame.WrongGroupCount;
 	}
 }
 
@@ -1016,7 +1016,7 @@ internal struct ClearValidFlagAfterCountAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterCountAwaiter GetResult()
 	{
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -1095,7 +1095,7 @@ internal struct GroupLengthAwaiter : INotifyCompletion
 	{
 		// Each group must be exactly 5 characters. With 4 groups and 3 dashes this accounts for
 		// all 23 characters.
-		Frame.FourthCheck = !(Frame.Parts[Frame.Position].Length == 5);
+		Frame.WrongGroupLength = !(Frame.Parts[Frame.Position].Length == 5);
 		return this;
 	}
 }
@@ -1120,7 +1120,7 @@ internal struct GroupLengthOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.FourthCheck;
+		return !Frame.WrongGroupLength;
 	}
 }
 
@@ -1144,7 +1144,7 @@ internal struct ClearValidFlagBeforeParseAwaiter : INotifyCompletion
 
 	public ClearValidFlagBeforeParseAwaiter GetResult()
 	{
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -1172,7 +1172,7 @@ internal struct ParseHexGroupAwaiter : INotifyCompletion
 		// Parses the group as hexadecimal with the invariant culture, writing directly into the
 		// number slot for the current index. Five hex digits range from 0 to 0xFFFFF = 1048575, so
 		// the value always fits in an int and is never negative. For example "000FF" gives 255.
-		Frame.FifthCheck = !int.TryParse(Frame.Parts[Frame.Position], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out Frame.Numbers[Frame.Position]);
+		Frame.ParseFailed = !int.TryParse(Frame.Parts[Frame.Position], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out Frame.Numbers[Frame.Position]);
 		return this;
 	}
 }
@@ -1197,7 +1197,7 @@ internal struct ParseHexOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.FifthCheck;
+		return !Frame.ParseFailed;
 	}
 }
 
@@ -1221,7 +1221,7 @@ internal struct ClearValidFlagAfterParseAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterParseAwaiter GetResult()
 	{
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -1275,7 +1275,7 @@ internal struct IndexInRangeAwaiter : INotifyCompletion
 	{
 		// The loop bound is the array of split groups, which is already known to hold 4 entries,
 		// so the indices visited are 0 to 3.
-		Frame.SixthCheck = Frame.Position < Frame.Parts.Length;
+		Frame.PositionInRange = Frame.Position < Frame.Parts.Length;
 		return this;
 	}
 }
@@ -1300,7 +1300,7 @@ internal struct IndexInRangeResultAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return Frame.SixthCheck;
+		return Frame.PositionInRange;
 	}
 }
 
@@ -1326,7 +1326,7 @@ internal struct FirstGroupMatchAwaiter : INotifyCompletion
 	{
 		// Compute's result is masked with 1048575 (0xFFFFF), keeping only its low 20 bits, the
 		// same range a 5-digit hex group can hold. Group 0 must equal the masked Compute(32).
-		Frame.SeventhCheck = !(Frame.Numbers[0] == (AwaitMe.Program.Compute(32) & 1048575));
+		Frame.FirstGroupMismatch = !(Frame.Numbers[0] == (AwaitMe.Program.Compute(32) & 1048575));
 		return this;
 	}
 }
@@ -1351,7 +1351,7 @@ internal struct FirstGroupOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.SeventhCheck;
+		return !Frame.FirstGroupMismatch;
 	}
 }
 
@@ -1376,7 +1376,7 @@ internal struct ClearValidFlagAfterFirstAwaiter : INotifyCompletion
 	public ClearValidFlagAfterFirstAwaiter GetResult()
 	{
 		// Rejecting branch: marks the serial invalid when a group does not match.
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -1402,7 +1402,7 @@ internal struct SecondGroupMatchAwaiter : INotifyCompletion
 	public SecondGroupMatchAwaiter GetResult()
 	{
 		// Group 1 must equal the low 20 bits of Compute(36).
-		Frame.EighthCheck = !(Frame.Numbers[1] == (AwaitMe.Program.Compute(36) & 1048575));
+		Frame.SecondGroupMismatch = !(Frame.Numbers[1] == (AwaitMe.Program.Compute(36) & 1048575));
 		return this;
 	}
 }
@@ -1427,7 +1427,7 @@ internal struct SecondGroupOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.EighthCheck;
+		return !Frame.SecondGroupMismatch;
 	}
 }
 
@@ -1451,7 +1451,7 @@ internal struct ClearValidFlagAfterSecondAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterSecondAwaiter GetResult()
 	{
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -1477,7 +1477,7 @@ internal struct ThirdGroupMatchAwaiter : INotifyCompletion
 	public ThirdGroupMatchAwaiter GetResult()
 	{
 		// Group 2 must equal the low 20 bits of Compute(43).
-		Frame.NinthCheck = !(Frame.Numbers[2] == (AwaitMe.Program.Compute(43) & 1048575));
+		Frame.ThirdGroupMismatch = !(Frame.Numbers[2] == (AwaitMe.Program.Compute(43) & 1048575));
 		return this;
 	}
 }
@@ -1502,7 +1502,7 @@ internal struct ThirdGroupOkAwaiter : INotifyCompletion
 
 	public bool GetResult()
 	{
-		return !Frame.NinthCheck;
+		return !Frame.ThirdGroupMismatch;
 	}
 }
 
@@ -1526,7 +1526,7 @@ internal struct ClearValidFlagAfterThirdAwaiter : INotifyCompletion
 
 	public ClearValidFlagAfterThirdAwaiter GetResult()
 	{
-		Frame.SecondCheck = false;
+		Frame.Valid = false;
 		return this;
 	}
 }
@@ -1553,7 +1553,7 @@ internal struct FourthGroupMatchAwaiter : INotifyCompletion
 	{
 		// The last comparison writes the validity flag directly instead of a negated temporary, so
 		// its result is the check's outcome.
-		Frame.SecondCheck = Frame.Numbers[3] == (AwaitMe.Program.Compute(54) & 1048575);
+		Frame.Valid = Frame.Numbers[3] == (AwaitMe.Program.Compute(54) & 1048575);
 		return this;
 	}
 }
@@ -1580,7 +1580,7 @@ internal struct ValidResultAwaiter : INotifyCompletion
 	{
 		// The overall answer of the serial check. It is true only when every earlier step passed
 		// and the fourth group matched.
-		return Frame.SecondCheck;
+		return Frame.Valid;
 	}
 }
 
