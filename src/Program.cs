@@ -95,9 +95,9 @@ namespace AwaitMe
 				await await await frame;
 				do
 				{
-					await await await frame.ToParseAwaiter().GetResult();
+					await await await frame.ToSumAwaiter().GetResult();
 				}
-				while (await frame.ToTrimAwaiter().GetResult());
+				while (await frame.ToLimitAwaiter().GetResult());
 				frame.ToCopyAwaiter().GetResult();
 				return frame.ToValueAwaiter().GetResult();
 			}

@@ -61,11 +61,11 @@ static class AwaiterExtensions
     internal static InitFirstTermAwaiter GetAwaiter(this StateMachineFrame frame) => new InitFirstTermAwaiter(frame);
     internal static InitSecondTermAwaiter GetAwaiter(this InitFirstTermAwaiter awaiter) => new InitSecondTermAwaiter(awaiter);
     internal static InitCounterAwaiter GetAwaiter(this InitSecondTermAwaiter awaiter) => new InitCounterAwaiter(awaiter);
-    internal static SumTermsAwaiter ToParseAwaiter(this object frame) => new SumTermsAwaiter(frame);
+    internal static SumTermsAwaiter ToSumAwaiter(this object frame) => new SumTermsAwaiter(frame);
     internal static ShiftFirstTermAwaiter GetAwaiter(this SumTermsAwaiter awaiter) => new ShiftFirstTermAwaiter(awaiter);
     internal static ShiftSecondTermAwaiter GetAwaiter(this ShiftFirstTermAwaiter awaiter) => new ShiftSecondTermAwaiter(awaiter);
     internal static IncrementCounterAwaiter GetAwaiter(this ShiftSecondTermAwaiter awaiter) => new IncrementCounterAwaiter(awaiter);
-    internal static CounterBelowLimitAwaiter ToTrimAwaiter(this object frame) => new CounterBelowLimitAwaiter(frame);
+    internal static CounterBelowLimitAwaiter ToLimitAwaiter(this object frame) => new CounterBelowLimitAwaiter(frame);
     internal static LoopContinueAwaiter GetAwaiter(this CounterBelowLimitAwaiter awaiter) => new LoopContinueAwaiter(awaiter);
     internal static FrameCopyAwaiter ToCopyAwaiter(this object frame) => new FrameCopyAwaiter(frame);
     internal static FrameValueAwaiter ToValueAwaiter(this object frame) => new FrameValueAwaiter(frame);
