@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 /// <summary>
 /// Shared state for parsing input into parts and numbers, with flags recording each check's
 /// outcome.

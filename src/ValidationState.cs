@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 /// <summary>
 /// Holds the serial under validation, the results of its empty and validity checks, and whether
 /// it was accepted.
